@@ -25,7 +25,7 @@ namespace LoginMicroContext.Helper
         {
             // DateTime.MinValue.AddYears(1969) is 1970-01-01, so this gives Unix time in
             // milliseconds, UTC.
-            return Convert.ToInt64(DateTime.UtcNow.Subtract(DateTime.MinValue.AddYears(1969)).TotalMilliseconds);
+            return Convert.ToInt64(Math.Floor(DateTime.UtcNow.Subtract(DateTime.MinValue.AddYears(1969)).TotalMilliseconds));
         }
     }
 }
