@@ -2,7 +2,7 @@ namespace LoginMicroContext.Helper
 {
     public class Provider
     {
-        public const string DbConnectionString = @"Data Source=db.example;Initial Catalog=FahrerMDE2Test;Integrated Security=False;User ID=<db-user>;Password=<db-password>";
+        public static string DbConnectionString = @"Data Source=db.example;Initial Catalog=FahrerMDE2Test;Integrated Security=False;User ID=<db-user>;Password=<db-password>";
         /// <summary>
         /// Stored in milliseconds, the same unit GetEpochTime returns: 24*60*60*1000 = 86,400,000,
         /// which is 24 hours.

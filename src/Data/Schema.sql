@@ -1,0 +1,25 @@
+CREATE TABLE MDE2User
+(
+    UserId BIGINT NOT NULL PRIMARY KEY,
+    EmployeeId BIGINT NOT NULL,
+    RoleId INT NOT NULL,
+    Username NVARCHAR(100) NOT NULL,
+    HashKey NVARCHAR(100) NOT NULL,
+    Password NVARCHAR(100) NOT NULL,
+    InsertedOn DATETIME NOT NULL,
+    UpdatedOn DATETIME NULL,
+    DeletedOn DATETIME NULL,
+    IsDeleted BIT NOT NULL
+);
+
+CREATE TABLE MDE2UserToken
+(
+    UserTokenId BIGINT IDENTITY(1,1) PRIMARY KEY,
+    UserId BIGINT NOT NULL,
+    Token NVARCHAR(36) NOT NULL,
+    Expires BIGINT NOT NULL,
+    InsertedOn DATETIME NOT NULL,
+    UpdatedOn DATETIME NULL,
+    DeletedOn DATETIME NULL,
+    IsDeleted BIT NOT NULL DEFAULT 0
+);
