@@ -154,7 +154,8 @@ namespace SqlServer
 
         private static object ReadValue(byte[] Body, ref int Offset)
         {
-            bool Text = Body[Offset] == 0xE7;
+            byte Type = Body[Offset];
+            bool Text = Type == 0xE7;
             int Size = Text ? BitConverter.ToUInt16(Body, Offset + 8) : Body[Offset + 2];
             int Start = Offset + (Text ? 10 : 3);
             if (Text ? Size == 0xFFFF : Size == 0)
@@ -165,9 +166,9 @@ namespace SqlServer
             Offset = Start + Size;
             if (Text)
                 return Encoding.Unicode.GetString(Body, Start, Size);
-            else if (Body[Start - 3] == 0x68)
+            else if (Type == 0x68)
                 return Body[Start] != 0;
-            else if (Body[Start - 3] == 0x6F)
+            else if (Type == 0x6F)
                 return Epoch1900.AddDays(BitConverter.ToInt32(Body, Start)).AddTicks(BitConverter.ToInt32(Body, Start + 4) * 10000000L / 300);
             else
                 return Size == 8 ? BitConverter.ToInt64(Body, Start) : (object)BitConverter.ToInt32(Body, Start);
@@ -210,7 +211,8 @@ namespace SqlServer
                     Writer.Write(Error is SqliteException ? ((SqliteException)Error).SqliteErrorCode : 50000);
                     Writer.Write([1, 16, .. BitConverter.GetBytes((ushort)Error.Message.Length), .. Encoding.Unicode.GetBytes(Error.Message)]);
                     WriteBVarchar(Writer, Server);
-                    Writer.Write(new byte[] { 0, 1, 0, 0, 0 });
+                    WriteBVarchar(Writer, "");
+                    Writer.Write(1);
                     WriteDone(Writer, DoneToken, 0x03, 0, 0);
                 }
             }
