@@ -11,6 +11,7 @@ namespace LoginMicroContext.Tests
         {
             string Hash = GenericHelper.GetHashedPassword("Jefe", "what do ya want for nothing?");
             Assert.Equal("Fkt6e/z4GeLjlfvnO1bgo4e9ZCIugx/WECcM1+olBVSXWL91wFqZSm0DT2X48Ob9yuqxo01Ka0tjbgcKOLznNw==", Hash);
+            Assert.NotEqual(GenericHelper.GetHashedPassword("Jefe", "Grüße"), GenericHelper.GetHashedPassword("Jefe", "Gräße"));
         }
 
         [Fact]
