@@ -66,13 +66,11 @@ namespace LoginMicroContext.Data
             {
                 Connection.Open();
 
-                // The {2} argument is passed but not referenced. The id column name is written
-                // into the text directly.
                 string CommandText = string.Format(
-                    "SELECT {0} FROM {1} WHERE UserId = @UserId and {3} = @IsDeleted",
+                    "SELECT {0} FROM {1} WHERE {2} = @UserId and {3} = @IsDeleted",
                     "*",
                     Provider.DBSchema.TABLE_USER,
-                    Provider.DBSchema.USER_USERNAME,
+                    Provider.DBSchema.USER_ID,
                     Provider.DBSchema.USER_IS_DELETED
                     );
                 SqlCommand Command = new SqlCommand(CommandText, Connection);
