@@ -23,7 +23,7 @@ namespace LoginMicroContext
                 {
                     // Only the identity and token fields are filled. The name, email, branch and
                     // notification fields keep their defaults.
-                    AuthenticatedUser AuthenticatedUser = new AuthenticatedUser
+                    return new AuthenticatedUser
                     {
                         Id = User.Id,
                         EmployeeId = User.EmployeeId,
@@ -31,7 +31,6 @@ namespace LoginMicroContext
                         Token = UserToken.Token,
                         Expires = UserToken.Expires
                     };
-                    return AuthenticatedUser;
                 }
                 else
                     return null;

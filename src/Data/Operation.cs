@@ -83,8 +83,7 @@ namespace LoginMicroContext.Data
                 {
                     if (Reader.Read())
                     {
-                        User NewUser = User.ParseFromReader(Reader);
-                        return NewUser;
+                        return User.ParseFromReader(Reader);
                     }
                 }
             }

@@ -16,9 +16,7 @@ namespace LoginMicroContext.Helper
             using (var hmac = new HMACSHA512(System.Text.Encoding.ASCII.GetBytes(Key)))
             {
                 Byte[] hash = hmac.ComputeHash(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Password)));
-                var hashPassword = Convert.ToBase64String(hash);
-
-                return hashPassword;
+                return Convert.ToBase64String(hash);
             }
         }
         public static long GetEpochTime()
