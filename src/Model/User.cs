@@ -36,8 +36,8 @@ namespace LoginMicroContext.Model
             User.HashKey = Reader.GetString(Reader.GetOrdinal(Provider.DBSchema.USER_HASH_KEY));
             User.Password = Reader.GetString(Reader.GetOrdinal(Provider.DBSchema.USER_PASSWORD));
             User.InsertedOn = Reader.GetDateTime(Reader.GetOrdinal(Provider.DBSchema.USER_INSERTED_ON));
-            User.UpdatedOn = Reader.IsDBNull(Reader.GetOrdinal(Provider.DBSchema.USER_UPDATED_ON)) ? (DateTime?)null : Reader.GetDateTime(Reader.GetOrdinal(Provider.DBSchema.USER_UPDATED_ON));
-            User.DeletedOn = Reader.IsDBNull(Reader.GetOrdinal(Provider.DBSchema.USER_DELETED_ON)) ? (DateTime?)null : Reader.GetDateTime(Reader.GetOrdinal(Provider.DBSchema.USER_DELETED_ON));
+            User.UpdatedOn = Reader.IsDBNull(Reader.GetOrdinal(Provider.DBSchema.USER_UPDATED_ON)) ? null : Reader.GetDateTime(Reader.GetOrdinal(Provider.DBSchema.USER_UPDATED_ON));
+            User.DeletedOn = Reader.IsDBNull(Reader.GetOrdinal(Provider.DBSchema.USER_DELETED_ON)) ? null : Reader.GetDateTime(Reader.GetOrdinal(Provider.DBSchema.USER_DELETED_ON));
             User.IsDeleted = Reader.GetBoolean(Reader.GetOrdinal(Provider.DBSchema.USER_IS_DELETED));
             return User;
         }
